@@ -1,0 +1,6 @@
+public class KeywordNode
+{
+    public string serverKeyword;
+    public string Keyword;
+    public string[] NowLiveIdList;
+}
