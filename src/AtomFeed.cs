@@ -398,7 +398,7 @@ class HimawariRssFeed : DownloadFile
                         if (string.Compare(authorName, programList[i].AuthorName) == 0)
                         {
                             AuthorConflict = true;
-                            while (xmlText.Name != "entry" && LoopFlg == true)
+                            while (xmlText.Name != "item" && LoopFlg == true)
                                 LoopFlg = xmlText.Read();
                             break;
                         }
@@ -445,4 +445,31 @@ class ConvertDateTime
 {
     public ConvertDateTime()
     { }
+
+    /// <summary>
+    /// Atomの日時(RFC 3339)を "yyyy/MM/dd HH:mm:ss" に変換する
+    /// </summary>
+    /// <param name="dateTime">2012-10-13T21:04:05+09:00 の形式の日時</param>
+    /// <param name="local">true: この端末の時刻にする、false: フィードに書かれた時刻のまま</param>
+    public static string ConvertAtomDateTime(string dateTime, bool local)
+    {
+        return FormatDateTime(XmlConvert.ToDateTimeOffset(dateTime.Trim()), local);
+    }
+
+    /// <summary>
+    /// RSSの日時(RFC 822/1123)を "yyyy/MM/dd HH:mm:ss" に変換する
+    /// </summary>
+    /// <param name="dateTime">Sat, 13 Oct 2012 12:04:05 GMT や +0900 の形式の日時</param>
+    /// <param name="local">true: この端末の時刻にする、false: フィードに書かれた時刻のまま</param>
+    public static string ConvertRssDateTime(string dateTime, bool local)
+    {
+        string value = dateTime.Trim().Replace("GMT", "+0000");
+        return FormatDateTime(DateTimeOffset.ParseExact(value, "ddd, d MMM yyyy HH:mm:ss zzz", System.Globalization.CultureInfo.InvariantCulture), local);
+    }
+
+    private static string FormatDateTime(DateTimeOffset dateTime, bool local)
+    {
+        DateTime time = local ? dateTime.LocalDateTime : dateTime.DateTime;
+        return time.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+    }
 }

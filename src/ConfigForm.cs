@@ -83,7 +83,7 @@ namespace LivetubeBalloon {
                 this.logger = log;
                 this.ConfigNodeDat = config;
                 this.NetworkTimer = timer;
-                this.ConfigFileName = System.Windows.Forms.Application.StartupPath + @"\config\Config.xml";
+                this.ConfigFileName = Path.Combine(System.Windows.Forms.Application.StartupPath, "config", "Config.xml");
                 decimal sec = (decimal)(this.ConfigNodeDat.SleepTime / 60 / 1000);
                 this.RssTime.Value = sec;
                 this.BrowserString.Text = this.ConfigNodeDat.BrowserPath;

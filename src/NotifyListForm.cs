@@ -40,7 +40,7 @@ namespace LivetubeBalloon{
         			this.Location=Config.NotifyListPos;
         			this.Height=ConfigNodeDat.NotifyListHeight;
         			
-        			NotifyListFileName=Application.StartupPath+@"\config\NotifyList.xml";
+        			NotifyListFileName=Path.Combine(Application.StartupPath,"config","NotifyList.xml");
         			
         			NotifyNodeList=new List<NotifyNode>();
         			
@@ -342,7 +342,8 @@ namespace LivetubeBalloon{
         		}
         		void NotifyListView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         		{
-        			if(e.RowIndex!=-1){
+        			if(e.RowIndex==NotifyListView.NewRowIndex)BeginInvoke((MethodInvoker)delegate{if(e.RowIndex<NotifyListView.NewRowIndex){NotifyListView_RowsAdded(sender,null);NotifyListView_CellValueChanged(sender,e);}}); // 新規入力行は行が確定してから反映する
+        			else if(e.RowIndex!=-1){
         				string tempword=(string)this.NotifyListView[e.ColumnIndex,e.RowIndex].Value;
         				string site=(string)this.NotifyListView[0,e.RowIndex].Value;
         				string author=(string)this.NotifyListView[1,e.RowIndex].Value;
@@ -395,7 +396,7 @@ namespace LivetubeBalloon{
         		}
         		void NotifyListView_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
         		{
-        			NotifyNodeList.RemoveAt(e.RowIndex);
+        			if(e.RowIndex<NotifyNodeList.Count)NotifyNodeList.RemoveAt(e.RowIndex);
         		}
         		public DataGridView GetNotifyView(){
         			return this.NotifyListView;

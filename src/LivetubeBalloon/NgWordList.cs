@@ -49,7 +49,7 @@ namespace LivetubeBalloon
             this.Location = Config.NgListPos;
             this.Height = ConfigNodeDat.NgListHeight;
             //文字列の結合、ファイル名、ファイルパス取得
-            NgListFileName = Application.StartupPath + @"\config\NgList.xml";
+            NgListFileName = Path.Combine(Application.StartupPath, "config", "NgList.xml");
             //NGリスト構成用List<>の生成
             NgWordNodeList = new List<NgWordNode>();
             
@@ -345,7 +345,8 @@ namespace LivetubeBalloon
         //セルの値を変更したとき
         private void NgWordView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.RowIndex != -1)
+            if (e.RowIndex == NgWordView.NewRowIndex) BeginInvoke((MethodInvoker)delegate { if (e.RowIndex < NgWordView.NewRowIndex) { NgWordView_RowsAdded(sender, null); NgWordView_CellValueChanged(sender, e); } }); // 新規入力行は行が確定してから反映する
+            else if (e.RowIndex != -1)
             {
                 string serverNgSTR = (string)NgWordView[0, e.RowIndex].Value;
                 string AuthorNameStr = (string)NgWordView[1, e.RowIndex].Value;
@@ -405,7 +406,7 @@ namespace LivetubeBalloon
         //NGリストの指定された行が削除されたときにnew後のデータから該当行を削除する
         private void NgWordView_RowsRemoved(object sender, DataGridViewRowsRemovedEventArgs e)
         {
-            NgWordNodeList.RemoveAt(e.RowIndex);                    
+            if (e.RowIndex < NgWordNodeList.Count) NgWordNodeList.RemoveAt(e.RowIndex);
         }
         //他のフォームにNGリストのDataGridViewの内容を渡す
         public DataGridView GetNgView()

@@ -66,13 +66,13 @@ namespace LivetubeBalloon {
 		// 動作設定フォームオブジェクト
 		ConfigForm Configform;
 		// Atom.xmlのパス
-		string AtomLivetubePath = Application.StartupPath + "\\Atom.xml";
+		string AtomLivetubePath = Path.Combine(Application.StartupPath, "Atom.xml");
 		// Json.jsonのパス
-		string JsonLivetubePath = Application.StartupPath + "\\Json.json";
+		string JsonLivetubePath = Path.Combine(Application.StartupPath, "Json.json");
 		// CaveTubeAtom.xmlのパス
-		string AtomCaveTubePath = Application.StartupPath + "\\CaveTubeAtom.xml";
+		string AtomCaveTubePath = Path.Combine(Application.StartupPath, "CaveTubeAtom.xml");
 		// RssHimawari.xmlのパス
-		string RssHimawariPath = Application.StartupPath + "\\Himawari.xml";
+		string RssHimawariPath = Path.Combine(Application.StartupPath, "Himawari.xml");
 		// ショートカット用配列変数
 		int shortCutIndex = 0;
 
@@ -532,6 +532,7 @@ namespace LivetubeBalloon {
 				e.Cancel = false;
 				NetworkTimer.Stop();
 				TaskTrayIcon.Visible = false;
+				SaveProgramListConfig();
 				logger.WriteLine(" [Info]: アプリケーション終了");
 			}
 			this.Visible = false;
@@ -855,7 +856,7 @@ namespace LivetubeBalloon {
 					//累計視聴者数の場合
 					if(ProgramView.Columns[4].Text == "累計視聴者数") {
 						ConfigNodeDat.sortColumn = 5;
-						ConfigNodeDat.sortSite ^= 1;
+						ConfigNodeDat.sortTUser ^= 1;
 					}
 					//最大視聴者数の場合
 					if(ProgramView.Columns[4].Text == "最大視聴者数") {
@@ -882,7 +883,7 @@ namespace LivetubeBalloon {
 					//累計視聴者数の場合
 					if(ProgramView.Columns[5].Text == "累計視聴者数") {
 						ConfigNodeDat.sortColumn = 5;
-						ConfigNodeDat.sortSite ^= 1;
+						ConfigNodeDat.sortTUser ^= 1;
 					}
 					//最大視聴者数の場合
 					if(ProgramView.Columns[5].Text == "最大視聴者数") {
@@ -1381,24 +1382,24 @@ namespace LivetubeBalloon {
 				ArrayStock[6] = ProgramView.Columns[StockNo].Width;
 				StockNo++;
 			} else {
-				ArrayStock[6] = ConfigNodeDat.ProgramListWidth[5];
+				ArrayStock[6] = ConfigNodeDat.ProgramListWidth[6];
 			}
 			if(ConfigNodeDat.ViewUserNum == true && FindProgramColumn("視聴者数") == true) {
 				ArrayStock[7] = ProgramView.Columns[StockNo].Width;
 				StockNo++;
 			} else {
-				ArrayStock[7] = ConfigNodeDat.ProgramListWidth[6];
+				ArrayStock[7] = ConfigNodeDat.ProgramListWidth[7];
 			}
 			if(ConfigNodeDat.ViewCommentNum == true && FindProgramColumn("コメント数") == true) {
 				ArrayStock[8] = ProgramView.Columns[StockNo].Width;
 				StockNo++;
 			} else {
-				ArrayStock[8] = ConfigNodeDat.ProgramListWidth[7];
+				ArrayStock[8] = ConfigNodeDat.ProgramListWidth[8];
 			}
 			if(ConfigNodeDat.ViewTag == true && FindProgramColumn("タグ情報") == true) {
 				ArrayStock[9] = ProgramView.Columns[StockNo].Width;
 			} else {
-				ArrayStock[9] = ConfigNodeDat.ProgramListWidth[8];
+				ArrayStock[9] = ConfigNodeDat.ProgramListWidth[9];
 			}
 			return ArrayStock;
 		}
