@@ -128,7 +128,7 @@ namespace LivetubeBalloon {
 					downThread.RunWorkerAsync();
 				}
 			}
-			while(DownThreadLivetube.IsBusy || DownThreadCaveTube.IsBusy || DownThreadHimawari.IsBusy) {
+			while(Array.Exists(downThreads, downThread => downThread.IsBusy)) {
 				if(NetworkThread.CancellationPending == true) {
 					e.Cancel = true;
 					return;
