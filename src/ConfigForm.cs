@@ -509,6 +509,11 @@ namespace LivetubeBalloon {
             this.ResumeLayout(false);
         }
         
+        protected override void ScaleControl(System.Drawing.SizeF factor, BoundsSpecified specified) {
+            base.ScaleControl(factor, specified);
+            this.MinimumSize = this.MaximumSize = this.Size;
+        }
+        
         private void ConfigForm_Load(object sender, EventArgs e) {
             System.Diagnostics.Debug.WriteLine("コンフィグフォームロード");
         }

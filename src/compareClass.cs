@@ -6,14 +6,14 @@ public class CompareNumberAs : IComparer<ProgramNode>
 {
     public virtual int Compare(ProgramNode x, ProgramNode y)
     {
-        return new System.Collections.CaseInsensitiveComparer().Compare(x.number, y.number);
+        return new System.Collections.CaseInsensitiveComparer().Compare(Convert.ToInt32(x.number), Convert.ToInt32(y.number));
     }
 }
 public class CompareNumberDe : IComparer<ProgramNode>
 {
     public virtual int Compare(ProgramNode x, ProgramNode y)
     {
-        return new System.Collections.CaseInsensitiveComparer().Compare(y.number, x.number);
+        return new System.Collections.CaseInsensitiveComparer().Compare(Convert.ToInt32(y.number), Convert.ToInt32(x.number));
     }
 }
 public class CompareTitleAs : IComparer<ProgramNode>

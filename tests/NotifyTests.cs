@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using LivetubeBalloon;
 using Xunit;
@@ -15,6 +16,18 @@ public class NotifyTests {
 			Assert.Equal("http://livetube.cc/tanaka/asamade\n", App.OpenedUrls());
 			app.Get<Button>("ButtonUpdate").PerformClick();
 			Assert.Single(app.Balloons);
+			app.ClickOn("painter", "ButtonAdd");
+			app.ClickOn("speedrunner", "ButtonAdd");
+			app.ClickBalloons = false;
+			app.Call("NetworkTimer_Tick", null, EventArgs.Empty);
+			System.ComponentModel.BackgroundWorker worker = app.Get<System.ComponentModel.BackgroundWorker>("NetworkThread");
+			foreach(int shown in new[] { 2, 3 }) {
+				Assert.True(App.RunUntil(() => app.Balloons.Count >= shown));
+				Assert.False(App.RunUntil(() => worker.IsBusy == false, 500));
+				app.Call("BaloonClick", null, EventArgs.Empty);
+			}
+			Assert.True(App.RunUntil(() => worker.IsBusy == false));
+			Assert.Equal(new[] { "painter お絵かき配信 & 雑談", "speedrunner RTA練習 Part3" }, app.Balloons.Skip(1));
 		}
 		using(App app = new App(config => config.DisableFirstNotify = true, Tanaka)) {
 			Assert.Empty(app.Balloons);

@@ -61,7 +61,7 @@ sealed class FeedServer : IDisposable {
 
 /// <summary>
 /// The program as Main sets it up: settings written to config/ beside it, feeds on loopback,
-/// BrowserPath a script that records what it is started with; each balloon is noted and clicked as it shows.
+/// BrowserPath a script that records what it is started with; each balloon is noted and, while ClickBalloons, clicked once it shows.
 /// </summary>
 sealed class App : IDisposable {
 	const BindingFlags Flags = BindingFlags.Instance | BindingFlags.NonPublic;
@@ -70,6 +70,7 @@ sealed class App : IDisposable {
 	public readonly FeedServer Server = new FeedServer();
 	public readonly ProgramList Form = new ProgramList();
 	public readonly List<string> Balloons = new List<string>();
+	public bool ClickBalloons = true;
 
 	public App(Action<ConfigNode> configure = null, NotifyNode[] notify = null, NgWordNode[] ng = null) {
 		string browser = Path.Combine(Application.StartupPath, "browser.sh");
@@ -90,7 +91,9 @@ sealed class App : IDisposable {
 		Write("NgList.xml", ng ?? new NgWordNode[0]);
 		Get<NotifyIcon>("TaskTrayIcon").BalloonTipShown += (sender, e) => {
 			Balloons.Add(((NotifyIcon)sender).BalloonTipTitle + " " + ((NotifyIcon)sender).BalloonTipText);
-			Call("BaloonClick", sender, e);
+			if(ClickBalloons) {
+				Form.BeginInvoke((Action)(() => Call("BaloonClick", sender, e)));
+			}
 		};
 		Call("InitializeProgramList");
 		Form.Show();
@@ -111,6 +114,17 @@ sealed class App : IDisposable {
 		using(FileStream fs = File.Create(Path.Combine(ConfigDir, name))) {
 			new XmlSerializer(typeof(T)).Serialize(fs, value);
 		}
+	}
+
+	/// <summary>
+	/// Lets the program run until the condition holds or the time is up.
+	/// </summary>
+	public static bool RunUntil(Func<bool> condition, int milliseconds = 5000) {
+		for(int waited = 0; condition() == false && waited < milliseconds; waited += 50) {
+			Application.DoEvents();
+			Thread.Sleep(50);
+		}
+		return condition();
 	}
 
 	public T Get<T>(string name) {

@@ -40,6 +40,16 @@ public class ProgramViewTests {
 
 	[Fact]
 	public void AColumnClickSortsByItAndTheNextTurnsTheOrder() {
+		using(App app = new App()) {
+			app.Server.Files["/himawari0"] = app.Server.Files["/himawari0"].Replace("</channel>", string.Concat(Enumerable.Range(5, 3).Select(id =>
+				"<item>\n<title>t</title>\n<link>http://himast.in/watch.php?id=" + id + "</link>\n<description>配信者:&lt;b&gt;user" + id +
+				"&lt;/b&gt;</description>\n<pubDate>Thu, 10 Dec 2026 12:00:00 GMT</pubDate>\n</item>\n")) + "</channel>");
+			app.Get<Button>("ButtonUpdate").PerformClick();
+			string[] numbers = Enumerable.Range(1, 11).Select(number => number.ToString()).ToArray();
+			Assert.Equal(numbers, Column(app, 0));
+			app.Call("ProgramView_ColumnClick", app.View, new ColumnClickEventArgs(0));
+			Assert.Equal(numbers.Reverse(), Column(app, 0));
+		}
 		using(App app = new App(Json)) {
 			app.Call("ProgramView_ColumnClick", app.View, new ColumnClickEventArgs(5));
 			Assert.Equal(new[] { "1200", "540", "340", "210", "88" }, Column(app, 5));

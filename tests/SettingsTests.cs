@@ -65,6 +65,9 @@ public class SettingsTests {
 		using(App app = new App()) {
 			app.Get<ToolStripMenuItem>("MenuConfig").PerformClick();
 			ConfigForm window = app.Get<ConfigForm>("Configform");
+			window.Size = window.MaximumSize; // as a window manager holds a fixed-size window
+			Assert.All(new[] { "ButtonOK", "ButtonCancel", "ButtonSave" }, button =>
+				Assert.True(window.ClientRectangle.Contains(window.Controls.Find(button, true)[0].Bounds), button));
 			((NumericUpDown)window.Controls.Find("RssTime", true)[0]).Value = 25;
 			((CheckBox)window.Controls.Find("hServerCheck", true)[0]).Checked = true;
 			Press(window, "ButtonOK");

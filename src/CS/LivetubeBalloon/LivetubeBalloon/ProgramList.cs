@@ -192,11 +192,11 @@ namespace LivetubeBalloon {
 			Debug.WriteLine("お知らせバルーン表示: " + node.NowLiveId);
 			logger.WriteLine(" [Info]: お知らせバルーン表示 " + node.AuthorName + " " + node.NowLiveId);
 			liveUrl = node.NowLiveId;
-			WaitFlg = true;
 			this.Invoke((MethodInvoker)delegate {
 				TaskTrayIcon.BalloonTipTitle = node.AuthorName;
 				TaskTrayIcon.BalloonTipText = node.title;
 				TaskTrayIcon.ShowBalloonTip(ConfigNodeDat.PopupTime);
+				WaitFlg = true;
 			});
 			PlayAlertSound();
 			while(WaitFlg == true && NetworkThread.CancellationPending == false) {
