@@ -115,7 +115,7 @@ class LivetubeAtomFeed : DownloadFile
                 }
             }
         }
-        catch (XmlException e1)
+        catch (Exception e1)
         {
             System.Diagnostics.Debug.WriteLine(" [error]: LivetubeAtomFeed XML異常発生。以降のXMLは無視されます。");
             logger.WriteLine(" [error]: LivetubeAtomFeed XML異常発生。以降のXMLは無視されます。");
@@ -270,10 +270,11 @@ class CaveTubeAtomFeed : DownloadFile
                     programList[number].notifyFlg = false;
 
                     number = temp_number;
+                    summary = null; tag = ""; total_user = null; user = null; comment = null;
                 }
             }
         }
-        catch (XmlException e1)
+        catch (Exception e1)
         {
             System.Diagnostics.Debug.WriteLine(" [error]: CaveTubeAtomFeed XML異常発生。以降のXMLは無視されます。");
             logger.WriteLine(" [error]: CaveTubeAtomFeed XML異常発生。以降のXMLは無視されます。");
@@ -377,9 +378,9 @@ class HimawariRssFeed : DownloadFile
 
                     string Author = "配信者:<b>";
 
-                    int AuthorPos = (summary.IndexOf(Author) + Author.Length);
+                    int AuthorPos = summary.IndexOf(Author);
 
-                    summary = summary.Substring(AuthorPos);
+                    if (AuthorPos != -1) summary = summary.Substring(AuthorPos + Author.Length);
 
                     int AuthorEndPos = summary.IndexOf("</b>");
 
@@ -424,7 +425,7 @@ class HimawariRssFeed : DownloadFile
                 }
             }
         }
-        catch (XmlException e1)
+        catch (Exception e1)
         {
             System.Diagnostics.Debug.WriteLine(" [error]: HimawariRssFeed XML異常発生。以降のXMLは無視されます。");
             logger.WriteLine(" [error]: HimawariRssFeed XML異常発生。以降のXMLは無視されます。");

@@ -580,6 +580,9 @@ namespace LivetubeBalloon {
                 this.logger.WriteLine(errmsg.Message);
                 System.Exception inner = errmsg.InnerException;
                 this.logger.WriteLine((inner != null) ? inner.Message : errmsg.Message);
+                this.fs.Close();
+                File.Delete(this.ConfigFileName + ".tmp");
+                return;
             }
             this.fs.Close();
             if (File.Exists(this.ConfigFileName + ".tmp")) {

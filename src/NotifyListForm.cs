@@ -250,16 +250,17 @@ namespace LivetubeBalloon{
         						this.NotifyListView[4,i].Value="";
         					}
         					if(this.NotifyListView[2,i].Value==null &&
-        					   this.NotifyListView[2,i].Value!=null
+        					   this.NotifyListView[1,i].Value!=null
         					  ){
         						Debug.WriteLine("ニックネームが未入力");
-        						this.NotifyListView[2,i].Value=this.NotifyListView[0,i].Value;
+        						this.NotifyListView[2,i].Value=this.NotifyListView[1,i].Value;
         					}
         					if(this.NotifyListView[1,i].Value==null &&
         					   this.NotifyListView[3,i].Value==null &&
         					   this.NotifyListView[4,i].Value==null)
         					{
         						this.NotifyListView.Rows.RemoveAt(i);
+        						continue;
         					}
         					// nullをなくす。
         					if(this.NotifyListView[1,i].Value==null){
@@ -315,7 +316,10 @@ namespace LivetubeBalloon{
         			}catch(InvalidOperationException e){
         				logger.WriteLine("通知情報XML書き込み失敗");
         				logger.WriteLine(e.Message);
-        				logger.WriteLine(e.Message);
+        				logger.WriteLine(e.InnerException!=null?e.InnerException.Message:e.Message);
+        				fs.Close();
+        				File.Delete(this.NotifyListFileName + ".tmp");
+        				return;
         			}
         			fs.Close();
         			

@@ -108,6 +108,7 @@ public class Logger : IDisposable
 
             }
             logmutex.ReleaseMutex();
+            logmutex.Close();
         }
     }
 }
@@ -131,6 +132,7 @@ public class DownloadFile : IDisposable
 
     protected virtual void Dispose(bool disposing)
     {
+        if (disposing && dlmutex != null) dlmutex.Close();
     }
 
     public void Dispose()
@@ -142,6 +144,8 @@ public class DownloadFile : IDisposable
     public bool Download(string url, string FileName, int TimeoutTime)
     {
         bool retVal;
+        WebResponse wRes = null;
+        System.IO.StreamWriter sw = null;
         try
         {
             while (dlmutex.WaitOne(0, false) == false)
@@ -157,7 +161,7 @@ public class DownloadFile : IDisposable
             hReq.UserAgent = "Livetube Balloon";
 
             System.Diagnostics.Debug.WriteLine("(=ﾟωﾟ)ﾉ");
-            WebResponse wRes = hReq.GetResponse();
+            wRes = hReq.GetResponse();
 
             System.Diagnostics.Debug.WriteLine("(=ﾟωﾟ)ﾉ2");
 
@@ -171,7 +175,6 @@ public class DownloadFile : IDisposable
                 System.Text.Encoding enc = System.Text.Encoding.GetEncoding("UTF-8");
                 Stream receiveStream = wRes.GetResponseStream();
                 StreamReader sr = new StreamReader(receiveStream, enc);
-                System.IO.StreamWriter sw;
                 string AtomData = sr.ReadToEnd();
                 sw = new StreamWriter(FileName);
                 sw.Write(AtomData);
@@ -197,6 +200,16 @@ public class DownloadFile : IDisposable
             dlmutex.ReleaseMutex();
             logger.WriteLine(" [Error] IOException " + e.Message);
             throw (e);
+        }
+        catch (Exception)
+        {
+            dlmutex.ReleaseMutex();
+            throw;
+        }
+        finally
+        {
+            if (wRes != null) wRes.Close();
+            if (sw != null) sw.Close();
         }
         return retVal;
     }

@@ -23,6 +23,12 @@ public class FeedTests {
 			Assert.Equal("http://livetube.cc/speedrunner/rta3", list[1].NowLiveId);
 			Assert.Equal(Local("2026-12-10T20:15:00+09:00"), list[1].updateTime);
 			Assert.Equal("Livetube", list[1].server);
+			server.Files["/livetube.atom"] = server.Files["/livetube.atom"].Replace("2026-12-10T19:30:10+09:00", "yesterday");
+			Assert.Equal(new[] { "tanaka", "speedrunner" }, new LivetubeAtomFeed(new Logger()).getProgramList(server.Url + "livetube.atom", FileName, 5000).Select(node => node.AuthorName));
+			Assert.False(File.Exists(FileName + ".tmp"));
+			DownloadFile download = new DownloadFile("Test", new Logger());
+			Assert.Throws<NotSupportedException>(() => download.Download("htp://127.0.0.1/", FileName, 5000));
+			Assert.True(System.Threading.Tasks.Task.Run(() => download.Download(server.Url + "livetube.atom", FileName, 5000)).Wait(5000));
 		}
 	}
 
@@ -54,7 +60,7 @@ public class FeedTests {
 	[Fact]
 	public void HimawariRssFeedReadsPagesOfThirtyAndSkipsARepeatedBroadcaster() {
 		using(FeedServer server = new FeedServer()) {
-			StringBuilder page = new StringBuilder("<rss><channel><title>page 0</title>\n");
+			StringBuilder page = new StringBuilder("<rss><channel><title>page 0</title><description>p0</description>\n");
 			for(int index = 0; index < 30; index += 1) {
 				page.AppendFormat("<item>\n<title>t{0}</title>\n<link>http://himast.in/watch.php?id={0}</link>\n" +
 				                  "<description>配信者:&lt;b&gt;user{0}&lt;/b&gt;</description>\n<pubDate>Thu, 10 Dec 2026 12:00:00 GMT</pubDate>\n</item>\n", index);

@@ -35,6 +35,10 @@ public class ProgramViewTests {
 			             new[] { 1, 4, 5, 6, 7, 8, 9 }.Select(index => app.View.Items[1].SubItems[index].Text));
 			Assert.Equal(new[] { false, false, false, true, false }, Marked(app));
 			Assert.StartsWith("更新日時：" + DateTime.Now.ToString("yyyy/MM/dd "), app.Get<ToolStripStatusLabel>("toolStatusText").Text);
+			app.Server.Files.Clear();
+			app.Get<Button>("ButtonUpdate").PerformClick();
+			app.Call("statusStrip_Click", null, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			Assert.Empty(app.View.Items);
 		}
 	}
 
@@ -131,6 +135,10 @@ public class ProgramViewTests {
 			Assert.DoesNotContain("CaveTube:speedrunner", shown());
 			ng[0] = new NgWordNode { serverNg = "全部", NgAuthorName = "", NgKeyword = "", NgTag = "ピアノ" };
 			Assert.Equal(new[] { "Livetube:tanaka", "Livetube:speedrunner", "Livetube:painter", "CaveTube:speedrunner", "CaveTube:nicolover" }, shown());
+			app.Server.Files["/livetube.json"] = app.Server.Files["/livetube.json"].Replace("\"RTA\"", "\"rta\"");
+			app.Get<Button>("ButtonUpdate").PerformClick();
+			ng[0] = new NgWordNode { serverNg = "Livetube", NgAuthorName = "", NgKeyword = "", NgTag = "Rta" };
+			Assert.DoesNotContain("Livetube:speedrunner", shown());
 		}
 	}
 }

@@ -40,6 +40,14 @@ public class SettingsTests {
 			Assert.Equal(new[] { "全部", "bgm" }, new[] { saved.server, saved.keyword });
 			app.Get<Button>("ButtonUpdate").PerformClick();
 			Assert.Equal(new[] { "作業用BGM" }, app.View.Items.Cast<ListViewItem>().Where(item => item.BackColor != app.View.BackColor).Select(item => item.SubItems[1].Text));
+			app.Call("MenuSetting_Click", null, EventArgs.Empty);
+			window.GetNotifyView().Rows.Add("CaveTube"); // a row with only its site chosen
+			Type(window.GetNotifyView(), 2, "painter");
+			Press(window, "ButtonSave");
+			Assert.Equal(new[] { "", "painter" }, App.Read<NotifyNode[]>(Path.Combine(App.ConfigDir, "NotifyList.xml")).Select(node => node.author));
+			Type(window.GetNotifyView(), 3, "\ud800");
+			Press(window, "ButtonSave");
+			Assert.Equal(2, App.Read<NotifyNode[]>(Path.Combine(App.ConfigDir, "NotifyList.xml")).Length);
 		}
 	}
 
@@ -53,6 +61,9 @@ public class SettingsTests {
 			Assert.True(window.Visible);
 			NgWordNode saved = App.Read<NgWordNode[]>(Path.Combine(App.ConfigDir, "NgList.xml")).Single();
 			Assert.Equal(new[] { "全部", "ピアノ" }, new[] { saved.serverNg, saved.NgTag });
+			Type(window.GetNgView(), 1, "\ud800");
+			Press(window, "ButtonSave");
+			Assert.Equal("ピアノ", App.Read<NgWordNode[]>(Path.Combine(App.ConfigDir, "NgList.xml")).Single().NgTag);
 			Press(window, "ButtonClose");
 			Assert.False(window.Visible);
 			app.Get<Button>("ButtonUpdate").PerformClick();
@@ -76,6 +87,11 @@ public class SettingsTests {
 			ConfigNode saved = App.Read<ConfigNode>(Path.Combine(App.ConfigDir, "Config.xml"));
 			Assert.Equal(1500000, saved.SleepTime);
 			Assert.True(saved.hServer);
+			app.Get<ToolStripMenuItem>("MenuConfig").PerformClick();
+			window = app.Get<ConfigForm>("Configform");
+			window.Controls.Find("BrowserString", true)[0].Text = "\ud800";
+			Press(window, "ButtonSave");
+			Assert.Equal(1500000, App.Read<ConfigNode>(Path.Combine(App.ConfigDir, "Config.xml")).SleepTime);
 		}
 	}
 

@@ -9,7 +9,7 @@ public class StartTests {
 	[Fact]
 	public void StartReadsTheSettingsOpensTheListAndFetchesAtOnce() {
 		File.WriteAllText(Path.Combine(Application.StartupPath, "LivetubeBalloon.log"), "previous run\n");
-		using(App app = new App(config => config.EnableHimawari = false)) {
+		using(App app = new App(config => config.EnableHimawari = false, null, new[] { new NgWordNode { serverNg = "全部", NgAuthorName = "", NgKeyword = "BGM", NgTag = "" } })) {
 			Assert.Equal(new Point(40, 40), app.Form.Location);
 			Assert.Equal(new Size(900, 320), app.Form.Size);
 			Assert.Equal(new[] { "No", "配信名", "配信者名", "開始時刻", "配信サイト", "累計視聴者数", "視聴者数", "コメント数", "タグ情報" },
@@ -20,7 +20,7 @@ public class StartTests {
 			Timer timer = app.Get<Timer>("NetworkTimer");
 			Assert.True(timer.Enabled);
 			Assert.Equal(600000, timer.Interval);
-			Assert.Equal(5, app.View.Items.Count);
+			Assert.Equal(new[] { "tanaka", "speedrunner", "painter", "speedrunner" }, app.View.Items.Cast<ListViewItem>().Select(item => item.SubItems[2].Text));
 			Assert.DoesNotContain("previous run", app.Log);
 			Assert.Contains("初期設定完了", app.Log);
 		}

@@ -58,8 +58,8 @@ namespace LivetubeBalloon
             {
                 NgWordView.Rows.Add();
                 NgWordView[0,index].Value = NgWordNodeDat[index].serverNg;
-                NgWordView[1, index].Value = NgWordNodeDat[index].NgAuthorName;
-                NgWordView[2, index].Value = NgWordNodeDat[index].NgKeyword;
+                if (!String.IsNullOrEmpty(NgWordNodeDat[index].NgAuthorName)) NgWordView[1, index].Value = NgWordNodeDat[index].NgAuthorName;
+                if (!String.IsNullOrEmpty(NgWordNodeDat[index].NgKeyword)) NgWordView[2, index].Value = NgWordNodeDat[index].NgKeyword;
                 NgWordView[3, index].Value = NgWordNodeDat[index].NgTag;
             }
         }
@@ -311,7 +311,10 @@ namespace LivetubeBalloon
                 logger.WriteLine("リストXML書き込み失敗");
                 logger.WriteLine(exception.Message);
                 Exception ie = exception.InnerException;
-                logger.WriteLine(exception.Message);
+                logger.WriteLine((ie != null) ? ie.Message : exception.Message);
+                fs.Close();
+                File.Delete(NgListFileName + ".tmp");
+                return;
             }            
             //ファイル書き込みを終了
             fs.Close();

@@ -1104,6 +1104,9 @@ namespace LivetubeBalloon {
 						notifyIndex += 1;
 					}
 				}
+				if(jumpIndex >= ProgramView.Items.Count) {
+					return;
+				}
 				ListViewItem jumpItem = ProgramView.Items[jumpIndex];
 				ProgramView.TopItem = jumpItem;
 				jumpItem.Selected = true;
@@ -1271,8 +1274,9 @@ namespace LivetubeBalloon {
 				try {
 					if(ConfigNodeDat.keywordCvt == true) {
 						title = tmpProgram[index].title.ToUpper();
+						tag = tmpProgram[index].tag.ToUpper();
 					}
-				} catch(ArgumentNullException except) {
+				} catch(NullReferenceException except) {
 					Debug.WriteLine(except.Message);
 					Debug.WriteLine("なんか変な例外:" + tmpProgram[index].title);
 				}

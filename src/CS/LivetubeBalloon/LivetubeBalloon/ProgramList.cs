@@ -222,7 +222,8 @@ namespace LivetubeBalloon {
 			while(position + 8 <= wave.Length && Encoding.ASCII.GetString(wave, position, 4) != "data") {
 				position += 8 + BitConverter.ToInt32(wave, position + 4);
 			}
-			for(int index = position + 8; index + 1 < wave.Length; index += 2) {
+			int dataEnd = (position + 8 <= wave.Length) ? position + 8 + BitConverter.ToInt32(wave, position + 4) : 0;
+			for(int index = position + 8; index + 1 < wave.Length && index + 1 < dataEnd; index += 2) {
 				int sample = BitConverter.ToInt16(wave, index) * ConfigNodeDat.SoundVolume / 100;
 				wave[index] = (byte)sample;
 				wave[index + 1] = (byte)(sample >> 8);

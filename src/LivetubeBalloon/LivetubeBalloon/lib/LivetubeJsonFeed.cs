@@ -100,7 +100,9 @@ class LivetubeJsonFeed : DownloadFile
         catch (Exception e)
         {
             System.Diagnostics.Debug.WriteLine(e.Message + " なんかエラー");
+            logger.WriteLine(" [Error]: " + e.Message);
         } // catch
+        System.IO.File.Delete(path + ".tmp");
         if (nodes == null)
         {
             nodes = new LivetubeJsonNode[0];
@@ -133,7 +135,6 @@ class LivetubeJsonFeed : DownloadFile
 
             k++;
         }
-        System.IO.File.Delete(path + ".tmp");
         return k;
     } // parseFeed
 } // LivetubeJsonFeed
