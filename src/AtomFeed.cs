@@ -43,7 +43,6 @@ class LivetubeAtomFeed : DownloadFile
         string progTitle = null;
         string authorName = null;
         string nowLiveId = null;
-        string summary = null;
         string updateTime = null;
         int start_number = 0;
         int number = 0;
@@ -100,18 +99,15 @@ class LivetubeAtomFeed : DownloadFile
                     programList.Add(new ProgramNode());
                     programList[number].server = server;
                     programList[number].title = progTitle;
-                    summary = "";
-                    programList[number].summary = summary;
+                    programList[number].summary = "";
                     programList[number].AuthorName = authorName;
                     programList[number].NowLiveId = nowLiveId;
-                    string tag = "";
-                    programList[number].tag = tag;
+                    programList[number].tag = "";
                     programList[number].updateTime = updateTime;
-                    int temp_number = number + 1;
-                    programList[number].number = Convert.ToString(temp_number);
+                    programList[number].number = Convert.ToString(number + 1);
                     programList[number].notifyFlg = false;
 
-                    number = temp_number;
+                    number++;
                 }
             }
         }
@@ -265,11 +261,10 @@ class CaveTubeAtomFeed : DownloadFile
                     programList[number].UserNum = user;
                     programList[number].CommentNum = comment;
                     programList[number].updateTime = updateTime;
-                    int temp_number = number + 1;
-                    programList[number].number = Convert.ToString(temp_number);
+                    programList[number].number = Convert.ToString(number + 1);
                     programList[number].notifyFlg = false;
 
-                    number = temp_number;
+                    number++;
                     summary = null; tag = ""; total_user = null; user = null; comment = null;
                 }
             }
@@ -410,18 +405,15 @@ class HimawariRssFeed : DownloadFile
                     programList.Add(new ProgramNode());
                     programList[number].server = server;
                     programList[number].title = progTitle;
-                    string tmpSummary = "";
-                    programList[number].summary = tmpSummary;
+                    programList[number].summary = "";
                     programList[number].AuthorName = authorName;
                     programList[number].NowLiveId = nowLiveId;
-                    string tag = "";
-                    programList[number].tag = tag;
+                    programList[number].tag = "";
                     programList[number].updateTime = updateTime;
-                    int temp_number = number + 1;
-                    programList[number].number = Convert.ToString(temp_number);
+                    programList[number].number = Convert.ToString(number + 1);
                     programList[number].notifyFlg = false;
 
-                    number = temp_number;
+                    number++;
                 }
             }
         }

@@ -90,21 +90,18 @@ public class Logger : IDisposable
                 logger = new System.IO.StreamWriter(OutFile, true);
                 if (ngBuf != "")
                 {
-                    string rn = "\r\n";
-                    ngBuf = ngBuf.Trim(rn.ToCharArray());
+                    ngBuf = ngBuf.Trim("\r\n".ToCharArray());
                     logger.WriteLine(ngBuf);
                     ngBuf = "";
                 }
-                System.DateTime dt = System.DateTime.Now;
-                logger.WriteLine(dt + " " + message);
+                logger.WriteLine(System.DateTime.Now + " " + message);
                 logger.Flush();
                 logger.Close();
             }
             catch (System.IO.IOException e)
             {
                 System.Diagnostics.Debug.WriteLine(e.Message);
-                System.DateTime dt = System.DateTime.Now;
-                ngBuf += dt + " " + message + "\r\n";
+                ngBuf += System.DateTime.Now + " " + message + "\r\n";
 
             }
             logmutex.ReleaseMutex();
@@ -153,8 +150,7 @@ public class DownloadFile : IDisposable
                 System.Threading.Thread.Sleep(1000);
             }
             HttpWebRequest hReq = (HttpWebRequest)WebRequest.Create(url);
-            System.Net.Cache.RequestCachePolicy policy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.Reload);
-            hReq.CachePolicy = policy;
+            hReq.CachePolicy = new System.Net.Cache.RequestCachePolicy(System.Net.Cache.RequestCacheLevel.Reload);
             hReq.Timeout = TimeoutTime;
             System.Diagnostics.Debug.WriteLine("Timeout:" + hReq.Timeout + "ms");
 
