@@ -84,8 +84,7 @@ namespace LivetubeBalloon {
                 this.ConfigNodeDat = config;
                 this.NetworkTimer = timer;
                 this.ConfigFileName = Path.Combine(System.Windows.Forms.Application.StartupPath, "config", "Config.xml");
-                decimal sec = (decimal)(this.ConfigNodeDat.SleepTime / 60 / 1000);
-                this.RssTime.Value = sec;
+                this.RssTime.Value = this.ConfigNodeDat.SleepTime / 60 / 1000;
                 this.BrowserString.Text = this.ConfigNodeDat.BrowserPath;
                 this.hServerCheck.Checked = this.ConfigNodeDat.hServer;
                 this.keywordcheck.Checked = this.ConfigNodeDat.keywordCvt;
@@ -549,7 +548,7 @@ namespace LivetubeBalloon {
             int msec = 1000;
             int min = 60;
             System.Diagnostics.Debug.WriteLine("適用 ボタンクリック");
-            this.ConfigNodeDat.SleepTime = System.Convert.ToInt32((decimal)this.RssTime.Value * min * msec);
+            this.ConfigNodeDat.SleepTime = System.Convert.ToInt32(this.RssTime.Value * min * msec);
             this.NetworkTimer.Interval = this.ConfigNodeDat.SleepTime;
             this.ConfigNodeDat.BrowserPath = this.BrowserString.Text;
             this.ConfigNodeDat.hServer = this.hServerCheck.Checked;
@@ -566,14 +565,12 @@ namespace LivetubeBalloon {
             this.ConfigNodeDat.ViewUserNum = this.ViewUserNum.Checked;
             this.ConfigNodeDat.ViewCommentNum = this.ViewCommentNum.Checked;
             this.ConfigNodeDat.ViewTag = this.ViewTag.Checked;
-            System.Drawing.Point Pos = this.Location;
-            this.ConfigNodeDat.ConfigFormPos = Pos;
+            this.ConfigNodeDat.ConfigFormPos = this.Location;
             System.Diagnostics.Debug.WriteLine("SleepTime: " + System.Convert.ToString(this.ConfigNodeDat.SleepTime));
             this.fs = new System.IO.FileStream((this.ConfigFileName + ".tmp"), System.IO.FileMode.Create, System.IO.FileAccess.Write);
             try {
-                System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(this.ConfigNodeDat.GetType());
-                this.serializer = serializer;
-                serializer.Serialize(this.fs, this.ConfigNodeDat);
+                this.serializer = new System.Xml.Serialization.XmlSerializer(this.ConfigNodeDat.GetType());
+                this.serializer.Serialize(this.fs, this.ConfigNodeDat);
             }
             catch (System.InvalidOperationException errmsg) {
                 this.logger.WriteLine("リストXML書き込み失敗");
@@ -587,8 +584,7 @@ namespace LivetubeBalloon {
             this.fs.Close();
             if (File.Exists(this.ConfigFileName + ".tmp")) {
                 File.Delete(this.ConfigFileName);
-                string file = this.ConfigFileName;
-                File.Move(file + ".tmp", file);
+                File.Move(this.ConfigFileName + ".tmp", this.ConfigFileName);
             }
             System.Diagnostics.Debug.WriteLine("コンフィグXML書き出し完了");
             this.logger.WriteLine(" [Info]: コンフィグXML書き出し完了");

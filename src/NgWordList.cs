@@ -322,8 +322,7 @@ namespace LivetubeBalloon
             if (File.Exists(NgListFileName + ".tmp"))
             {
                 File.Delete(NgListFileName);
-                string st_origin = NgListFileName;
-                System.IO.File.Move(st_origin + ".tmp", st_origin);
+                System.IO.File.Move(NgListFileName + ".tmp", NgListFileName);
             }
 
             Debug.WriteLine("NGリストXML書き出し完了");
@@ -397,9 +396,7 @@ namespace LivetubeBalloon
                         if (String.IsNullOrEmpty(serverNgSTR) == true)
                         {
                             NgWordView[0, e.RowIndex].Value = "全部";
-                            string serverNg;
-                            serverNg = "全部";
-                            NgWordNodeList[e.RowIndex].serverNg = serverNg;
+                            NgWordNodeList[e.RowIndex].serverNg = "全部";
                         }
                     }
                 }
@@ -425,9 +422,7 @@ namespace LivetubeBalloon
 
         public void SaveNgList()
         {            
-            EventArgs e = null;            
-            object sender = null;
-            ButtonSave_Click(sender,e);
+            ButtonSave_Click(null,null);
         }
         
 

@@ -300,9 +300,8 @@ namespace LivetubeBalloon{
         					this.NotifyNodeDat[i].tag=(string)this.NotifyListView[4,i].Value;
         					
         					// 待機してる放送のIDリストを初期化。未設定時のみ実行する。
-        					NotifyNode ns=NotifyNodeDat[i];
-        					if(ns.NowLiveIdList==null){
-        						ns.NowLiveIdList=new string[1];
+        					if(NotifyNodeDat[i].NowLiveIdList==null){
+        						NotifyNodeDat[i].NowLiveIdList=new string[1];
         						NotifyNodeDat[i].NowLiveIdList[0]="http://www.example.com/sample/";
         					}
         					i++;
@@ -325,8 +324,7 @@ namespace LivetubeBalloon{
         			
         			if(File.Exists(this.NotifyListFileName + ".tmp")){
         				File.Delete(this.NotifyListFileName);
-        				string f=this.NotifyListFileName;
-        				File.Move(f + ".tmp", f);
+        				File.Move(this.NotifyListFileName + ".tmp", this.NotifyListFileName);
         			}
         			
         			Debug.WriteLine("通知情報XML書き出し完了");
@@ -390,8 +388,7 @@ namespace LivetubeBalloon{
         							// 配信者のIDなどが入力されてたら局指定は省く
         							if(String.IsNullOrEmpty(site)){
         								this.NotifyListView[0,e.RowIndex].Value="全部";
-        								string temp="全部";
-        								NotifyNodeList[e.RowIndex].server=temp;
+        								NotifyNodeList[e.RowIndex].server="全部";
         							}
         						}
         						break;
@@ -409,9 +406,7 @@ namespace LivetubeBalloon{
         			return this.NotifyNodeList;
         		}
         		public void SaveNotifyList(){
-        			object sender=null;
-        			EventArgs e=null;
-        			ButtonSave_Click(sender,e);
+        			ButtonSave_Click(null,null);
         		}
         		protected override void Dispose(bool disposing)
         		{
