@@ -664,8 +664,7 @@ namespace LivetubeBalloon {
 					return;
 				}
 				if(ConfigNodeDat.BrowserPath != "" && ConfigNodeDat.BrowserPath != null) {
-					string browserPath = ConfigNodeDat.BrowserPath;
-					Process.Start(browserPath, url);
+					Process.Start(ConfigNodeDat.BrowserPath, url);
 				} else {
 					Process.Start(url);
 				}
@@ -962,8 +961,7 @@ namespace LivetubeBalloon {
 					ConfigNodeDat.sortTag ^= 1;
 					break;
 			}
-			EventArgs e2 = null;
-			ProgramList_VisibleChanged(sender, e2);
+			ProgramList_VisibleChanged(sender, null);
 		}
 
 		/// <summary>
@@ -984,8 +982,7 @@ namespace LivetubeBalloon {
 				if(openUrl == null) {
 					logger.WriteLine(" [Warn]: 配信URLが不正です");
 				} else if(ConfigNodeDat.BrowserPath != "" && ConfigNodeDat.BrowserPath != null) {
-					string browserPath = ConfigNodeDat.BrowserPath;
-					Process.Start(browserPath, openUrl);
+					Process.Start(ConfigNodeDat.BrowserPath, openUrl);
 				} else {
 					Process.Start(openUrl);
 				}
@@ -1024,11 +1021,10 @@ namespace LivetubeBalloon {
 			} else {
 				Debug.WriteLine("Livetube 有効");
 				ConfigNodeDat.EnableLivetube = true;
-				ConfigNode ConfigNodeDatstock = ConfigNodeDat;
-				if(ConfigNodeDatstock.LivetubeJson == true) {
-					livetubeJsonFeed.getProgramList(ConfigNodeDatstock.JsonLivetubeURL, JsonLivetubePath, ConfigNodeDatstock.TimeoutTime);
+				if(ConfigNodeDat.LivetubeJson == true) {
+					livetubeJsonFeed.getProgramList(ConfigNodeDat.JsonLivetubeURL, JsonLivetubePath, ConfigNodeDat.TimeoutTime);
 				} else {
-					livetubeAtomFeed.getProgramList(ConfigNodeDatstock.AtomLivetubeURL, AtomLivetubePath, ConfigNodeDatstock.TimeoutTime);
+					livetubeAtomFeed.getProgramList(ConfigNodeDat.AtomLivetubeURL, AtomLivetubePath, ConfigNodeDat.TimeoutTime);
 				}
 			}
 			ButtonUpdate_Click(sender, e);
@@ -1047,8 +1043,7 @@ namespace LivetubeBalloon {
 			} else {
 				Debug.WriteLine("CaveTube 有効");
 				ConfigNodeDat.EnableCaveTube = true;
-				ConfigNode ConfigNodeDatstock = ConfigNodeDat;
-				caveTubeAtomFeed.getProgramList(ConfigNodeDatstock.AtomCaveTubeURL, AtomCaveTubePath, ConfigNodeDatstock.TimeoutTime);
+				caveTubeAtomFeed.getProgramList(ConfigNodeDat.AtomCaveTubeURL, AtomCaveTubePath, ConfigNodeDat.TimeoutTime);
 			}
 			ButtonUpdate_Click(sender, e);
 		}
@@ -1066,8 +1061,7 @@ namespace LivetubeBalloon {
 			} else {
 				Debug.WriteLine("ひまわりストリーム 有効");
 				ConfigNodeDat.EnableHimawari = true;
-				ConfigNode ConfigNodeDatstock = ConfigNodeDat;
-				himawariRssFeed.getProgramList(ConfigNodeDatstock.RssHimawariURL, RssHimawariPath, ConfigNodeDatstock.TimeoutTime);
+				himawariRssFeed.getProgramList(ConfigNodeDat.RssHimawariURL, RssHimawariPath, ConfigNodeDat.TimeoutTime);
 			}
 			ButtonUpdate_Click(sender, e);
 		}
@@ -1081,8 +1075,7 @@ namespace LivetubeBalloon {
 		private void statusStrip_Click(object sender, MouseEventArgs e) {
 			if(e.Button == MouseButtons.Right) {
 				Debug.WriteLine("ステータスバーの右クリック");
-				EventArgs e2 = new EventArgs();
-				ButtonOpen_Click(sender, e2);
+				ButtonOpen_Click(sender, new EventArgs());
 			} else {
 				int notifyCount = 0;
 				for(int index = 0; index < ViewProgram.Count; index += 1) {
@@ -1120,8 +1113,7 @@ namespace LivetubeBalloon {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void NetworkTimer_Tick(object sender, EventArgs e) {
-			DateTime timenow = DateTime.Now;
-			Debug.WriteLine("タイマー動作中: " + timenow);
+			Debug.WriteLine("タイマー動作中: " + DateTime.Now);
 			//通信スレッドの強制終了機構
 			if(NetworkThread.IsBusy == true) {
 				do {
@@ -1149,22 +1141,17 @@ namespace LivetubeBalloon {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void DownThreadLivetube_DoWork(object sender, DoWorkEventArgs e) {
-			ConfigNode ConfigNodeDatstock;
 			bool bLivetube;
-			DateTime timenow2;
 
-			DateTime timenow10 = DateTime.Now;
-			Debug.WriteLine("Livetube ダウンロードスレッド開始: " + timenow10);
+			Debug.WriteLine("Livetube ダウンロードスレッド開始: " + DateTime.Now);
 
-			ConfigNodeDatstock = ConfigNodeDat;
-			bLivetube = ConfigNodeDatstock.EnableLivetube;
-			if(bLivetube == true && ConfigNodeDatstock.LivetubeJson == false) {
-				livetubeProgram = livetubeAtomFeed.getProgramList(ConfigNodeDatstock.AtomLivetubeURL, AtomLivetubePath, ConfigNodeDatstock.TimeoutTime);
-			} else if(bLivetube == true && ConfigNodeDatstock.LivetubeJson == true) { // .NET 4.0だけど System.Runtime.Serialization.dll を参照設定して解決した
-				livetubeProgram = livetubeJsonFeed.getProgramList(ConfigNodeDatstock.JsonLivetubeURL, JsonLivetubePath, ConfigNodeDatstock.TimeoutTime);
+			bLivetube = ConfigNodeDat.EnableLivetube;
+			if(bLivetube == true && ConfigNodeDat.LivetubeJson == false) {
+				livetubeProgram = livetubeAtomFeed.getProgramList(ConfigNodeDat.AtomLivetubeURL, AtomLivetubePath, ConfigNodeDat.TimeoutTime);
+			} else if(bLivetube == true && ConfigNodeDat.LivetubeJson == true) { // .NET 4.0だけど System.Runtime.Serialization.dll を参照設定して解決した
+				livetubeProgram = livetubeJsonFeed.getProgramList(ConfigNodeDat.JsonLivetubeURL, JsonLivetubePath, ConfigNodeDat.TimeoutTime);
 			}
-			timenow2 = DateTime.Now;
-			Debug.WriteLine("Livetube ダウンロードスレッド停止: " + timenow2);
+			Debug.WriteLine("Livetube ダウンロードスレッド停止: " + DateTime.Now);
 		}
 
 		/// <summary>
@@ -1173,18 +1160,12 @@ namespace LivetubeBalloon {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void DownThreadCaveTube_DoWork(object sender, DoWorkEventArgs e) {
-			ConfigNode ConfigNodeDatstock;
-			DateTime timenow2;
+			Debug.WriteLine("CaveTube ダウンロードスレッド開始: " + DateTime.Now);
 
-			DateTime timenow10 = DateTime.Now;
-			Debug.WriteLine("CaveTube ダウンロードスレッド開始: " + timenow10);
-
-			ConfigNodeDatstock = ConfigNodeDat;
-			if(ConfigNodeDatstock.EnableCaveTube == true) {
-				caveTubeProgram = caveTubeAtomFeed.getProgramList(ConfigNodeDatstock.AtomCaveTubeURL, AtomCaveTubePath, ConfigNodeDatstock.TimeoutTime);
+			if(ConfigNodeDat.EnableCaveTube == true) {
+				caveTubeProgram = caveTubeAtomFeed.getProgramList(ConfigNodeDat.AtomCaveTubeURL, AtomCaveTubePath, ConfigNodeDat.TimeoutTime);
 			}
-			timenow2 = DateTime.Now;
-			Debug.WriteLine("CaveTube ダウンロードスレッド停止: " + timenow2);
+			Debug.WriteLine("CaveTube ダウンロードスレッド停止: " + DateTime.Now);
 		}
 
 		/// <summary>
@@ -1193,18 +1174,12 @@ namespace LivetubeBalloon {
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
 		private void DownThreadHimawari_DoWork(object sender, DoWorkEventArgs e) {
-			ConfigNode ConfigNodeDatstock;
-			DateTime timenow2;
+			Debug.WriteLine("ひまわりストリーム ダウンロードスレッド開始: " + DateTime.Now);
 
-			DateTime timenow10 = DateTime.Now;
-			Debug.WriteLine("ひまわりストリーム ダウンロードスレッド開始: " + timenow10);
-
-			ConfigNodeDatstock = ConfigNodeDat;
-			if(ConfigNodeDatstock.EnableHimawari == true) {
-				himawariProgram = himawariRssFeed.getProgramList(ConfigNodeDatstock.RssHimawariURL, RssHimawariPath, ConfigNodeDatstock.TimeoutTime);
+			if(ConfigNodeDat.EnableHimawari == true) {
+				himawariProgram = himawariRssFeed.getProgramList(ConfigNodeDat.RssHimawariURL, RssHimawariPath, ConfigNodeDat.TimeoutTime);
 			}
-			timenow2 = DateTime.Now;
-			Debug.WriteLine("ひまわりストリーム ダウンロードスレッド停止: " + timenow2);
+			Debug.WriteLine("ひまわりストリーム ダウンロードスレッド停止: " + DateTime.Now);
 		}
 
 		/// <summary>
@@ -1214,7 +1189,7 @@ namespace LivetubeBalloon {
 			int retIndex = 0;       // 配信数
 			int blackIndex;         // ブラックリストのインデックス
 			int programCount;
-			int sizeIndex;
+			int caveTubeIndex;
 			int index;
 
 			if(listmutex.WaitOne(0, false) == false) { // 番組表処理スレッドにロックを取られていた場合
@@ -1227,32 +1202,32 @@ namespace LivetubeBalloon {
 
 			programCount = 0;
 			if(ConfigNodeDat.EnableLivetube == true) { // 有効な項目のみ保存の方法変更
-				int cou = 0;
-				if(cou < livetubeProgram.Count) { /* LivetubeとCaveTubeを統合する */
+				int livetubeIndex = 0;
+				if(livetubeIndex < livetubeProgram.Count) { /* LivetubeとCaveTubeを統合する */
 					do {
-						tmpProgram.Add(livetubeProgram[cou]);
-						cou += 1;
-					} while(cou < livetubeProgram.Count);
+						tmpProgram.Add(livetubeProgram[livetubeIndex]);
+						livetubeIndex += 1;
+					} while(livetubeIndex < livetubeProgram.Count);
 				}
 				programCount = tmpProgram.Count;
 			}
 			if(ConfigNodeDat.EnableCaveTube == true) {
-				sizeIndex = 0;
-				if(sizeIndex < caveTubeProgram.Count) { /* LivetubeとCaveTubeを統合する */
+				caveTubeIndex = 0;
+				if(caveTubeIndex < caveTubeProgram.Count) { /* LivetubeとCaveTubeを統合する */
 					do {
-						tmpProgram.Add(caveTubeProgram[sizeIndex]);
-						sizeIndex += 1;
-					} while(sizeIndex < caveTubeProgram.Count);
+						tmpProgram.Add(caveTubeProgram[caveTubeIndex]);
+						caveTubeIndex += 1;
+					} while(caveTubeIndex < caveTubeProgram.Count);
 				}
 				programCount = tmpProgram.Count;
 			}
 			if(ConfigNodeDat.EnableHimawari == true) {
-				int ns = 0;
-				if(ns < himawariProgram.Count) {
+				int himawariIndex = 0;
+				if(himawariIndex < himawariProgram.Count) {
 					do {
-						tmpProgram.Add(himawariProgram[ns]);
-						ns += 1;
-					} while(ns < himawariProgram.Count);
+						tmpProgram.Add(himawariProgram[himawariIndex]);
+						himawariIndex += 1;
+					} while(himawariIndex < himawariProgram.Count);
 				}
 				programCount = tmpProgram.Count;
 			}
@@ -1328,9 +1303,8 @@ namespace LivetubeBalloon {
 					Program[retIndex] = tmpProgram[index]; // NG単語に引っかからなかった配信を、表示したい方のリストに登録
 					// HtmlDecode の Htmlツールキットでなく、.NET 標準の HtmlDecode に置き換える
 					Program[retIndex].title = HttpUtility.HtmlDecode(Program[retIndex].title);
-					blackIndex = retIndex + 1;
-					Program[retIndex].number = Convert.ToString(blackIndex);
-					retIndex = blackIndex;
+					Program[retIndex].number = Convert.ToString(retIndex + 1);
+					retIndex += 1;
 				}
 			}
 
